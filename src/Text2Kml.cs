@@ -61,7 +61,7 @@ namespace gtxt2kml
                 double homeLatitude;
                 if (!TryParseGeoFloat(items[2], out homeLatitude))
                 {
-                    throw new FormatException("Invalid home latitude at line"+lineNumber);
+                    throw new FormatException("Invalid home latitude at line " + lineNumber);
                 }
                 
                 // Writes {0} and {1} as the input path and {2},{3} as the home point, longitude

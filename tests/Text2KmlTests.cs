@@ -1,0 +1,82 @@
+using System;
+using System.IO;
+using Xunit;
+
+namespace gtxt2kml.Tests
+{
+    public class Text2KmlTests : IDisposable
+    {
+        private readonly string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+        private string OutputPath => Path.Combine(folder, "flight.kml");
+
+        public Text2KmlTests()
+        {
+            Directory.CreateDirectory(folder);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(folder, true);
+        }
+
+        /// <summary>
+        /// Writes a log with the given line 2, home point and records, converts it as the Convert
+        /// button does and returns the KML; what Convert throws is passed on.
+        /// </summary>
+        private string Convert(string marker, string homeLongitude, string homeLatitude, params string[] records)
+        {
+            string inputPath = Path.Combine(folder, "flight.txt");
+            File.WriteAllLines(inputPath, new[] { "Log", marker, "", "Home Longitude: " + homeLongitude, "Home Latitude: " + homeLatitude, "", "Tick Time Sats Lon Lat Alt" });
+            File.AppendAllLines(inputPath, records);
+            Text2Kml.Convert(inputPath, OutputPath);
+            return File.ReadAllText(OutputPath);
+        }
+
+        [Fact]
+        public void CyclopsLogGivesHomePointAndPathInOrder()
+        {
+            string kml = Convert("CYCLOPS FPV Assistant", "139.5", "35.25",
+                "1 10:00:01 7 139.61 35.71 120.5 2 3 4 5 6 7 8",
+                "2 10:00:02 7 -0.125 -51.5 -3 2 3 4 5 6 7 8");
+
+            Assert.Contains("<coordinates>139.5,35.25</coordinates>", kml);
+            int first = kml.IndexOf("139.61,35.71,120.5" + Environment.NewLine);
+            Assert.True(first > 0);
+            Assert.True(kml.IndexOf("-0.125,-51.5,-3" + Environment.NewLine) > first);
+            Assert.EndsWith("</kml>", kml.TrimEnd());
+        }
+
+        [Fact]
+        public void TornadoLogNegatesWestAndSouth()
+        {
+            string kml = Convert("TORNADO OSD Flight Data", "0.5W", "51.25S",
+                "1 10:00:01 7 139.61E 35.71N 120.5 2 3 4 5 6 7 8 9",
+                "2 10:00:02 7 0.125W 51.5S 30 2 3 4 5 6 7 8 9");
+
+            Assert.Contains("<coordinates>-0.5,-51.25</coordinates>", kml);
+            int first = kml.IndexOf("139.61,35.71,120.5" + Environment.NewLine);
+            Assert.True(first > 0);
+            Assert.True(kml.IndexOf("-0.125,-51.5,30" + Environment.NewLine) > first);
+            Assert.EndsWith("</kml>", kml.TrimEnd());
+        }
+
+        [Fact]
+        public void BadLogThrowsFormatExceptionNamingTheLine()
+        {
+            var e = Assert.Throws<FormatException>(() => Convert("GPS Logger", "139.5", "35.25"));
+            Assert.Equal("Invalid file format: GPS Logger", e.Message);
+
+            e = Assert.Throws<FormatException>(() => Convert("CYCLOPS FPV Assistant", "east", "35.25"));
+            Assert.Equal("Invalid home longitude at line 4", e.Message);
+
+            e = Assert.Throws<FormatException>(() => Convert("CYCLOPS FPV Assistant", "139.5", "north"));
+            Assert.Equal("Invalid home latitude at line 5", e.Message);
+
+            e = Assert.Throws<FormatException>(() => Convert("TORNADO OSD Flight Data", "139.5E", "35.25N",
+                "1 10:00:01 7 139.61E 35.71N 120.5 2 3 4 5 6 7 8 9",
+                "2 10:00:02 7 139.62E 35.72N 121 2 3 4 5 6 7 8"));
+            Assert.Equal("Invalid line 9", e.Message);
+            Assert.Contains("139.61,35.71,120.5", File.ReadAllText(OutputPath));
+        }
+    }
+}

@@ -32,6 +32,18 @@ namespace gtxt2kml.Tests
             return File.ReadAllText(OutputPath);
         }
 
+        /// <summary>
+        /// The KML holds the home point, the two records in order, and ends with the footer.
+        /// </summary>
+        private static void AssertPath(string kml, string home, string firstRecord, string secondRecord)
+        {
+            Assert.Contains("<coordinates>" + home + "</coordinates>", kml);
+            int first = kml.IndexOf(firstRecord + Environment.NewLine);
+            Assert.True(first > 0);
+            Assert.True(kml.IndexOf(secondRecord + Environment.NewLine) > first);
+            Assert.EndsWith("</kml>", kml.TrimEnd());
+        }
+
         [Fact]
         public void CyclopsLogGivesHomePointAndPathInOrder()
         {
@@ -39,11 +51,7 @@ namespace gtxt2kml.Tests
                 "1 10:00:01 7 139.61 35.71 120.5 2 3 4 5 6 7 8",
                 "2 10:00:02 7 -0.125 -51.5 -3 2 3 4 5 6 7 8");
 
-            Assert.Contains("<coordinates>139.5,35.25</coordinates>", kml);
-            int first = kml.IndexOf("139.61,35.71,120.5" + Environment.NewLine);
-            Assert.True(first > 0);
-            Assert.True(kml.IndexOf("-0.125,-51.5,-3" + Environment.NewLine) > first);
-            Assert.EndsWith("</kml>", kml.TrimEnd());
+            AssertPath(kml, "139.5,35.25", "139.61,35.71,120.5", "-0.125,-51.5,-3");
         }
 
         [Fact]
@@ -53,11 +61,7 @@ namespace gtxt2kml.Tests
                 "1 10:00:01 7 139.61E 35.71N 120.5 2 3 4 5 6 7 8 9",
                 "2 10:00:02 7 0.125W 51.5S 30 2 3 4 5 6 7 8 9");
 
-            Assert.Contains("<coordinates>-0.5,-51.25</coordinates>", kml);
-            int first = kml.IndexOf("139.61,35.71,120.5" + Environment.NewLine);
-            Assert.True(first > 0);
-            Assert.True(kml.IndexOf("-0.125,-51.5,30" + Environment.NewLine) > first);
-            Assert.EndsWith("</kml>", kml.TrimEnd());
+            AssertPath(kml, "-0.5,-51.25", "139.61,35.71,120.5", "-0.125,-51.5,30");
         }
 
         [Fact]

@@ -1,5 +1,7 @@
 using System;
+using System.Globalization;
 using System.IO;
+using System.Security;
 
 namespace gtxt2kml
 {
@@ -16,7 +18,7 @@ namespace gtxt2kml
                 sr.ReadLine();
                 ++lineNumber;
 
-                string line = sr.ReadLine();
+                string line = sr.ReadLine() ?? string.Empty;
                 ++lineNumber;
                 // line 2
                 FileFormat format = FileFormat.Invalid;
@@ -42,31 +44,31 @@ namespace gtxt2kml
                 ++lineNumber;
 
                 // line 4
-                line = sr.ReadLine();
+                line = sr.ReadLine() ?? string.Empty;
                 ++lineNumber;
 
                 // The home longitude is the third whitespace-separated token of line 4, and the
                 // home latitude the third of line 5.
                 string[] items = line.Split(Delimitors, StringSplitOptions.RemoveEmptyEntries);
                 double homeLongitude;
-                if (!TryParseGeoFloat(items[2], out homeLongitude))
+                if (items.Length < 3 || !TryParseGeoFloat(items[2], out homeLongitude))
                 {
                     throw new FormatException("Invalid home longitude at line " + lineNumber);
                 }
 
-                line = sr.ReadLine();
+                line = sr.ReadLine() ?? string.Empty;
                 ++lineNumber;
 
                 items = line.Split(Delimitors, StringSplitOptions.RemoveEmptyEntries);
                 double homeLatitude;
-                if (!TryParseGeoFloat(items[2], out homeLatitude))
+                if (items.Length < 3 || !TryParseGeoFloat(items[2], out homeLatitude))
                 {
                     throw new FormatException("Invalid home latitude at line " + lineNumber);
                 }
                 
-                // Writes {0} and {1} as the input path and {2},{3} as the home point, longitude
-                // first as KML requires.
-                sw.WriteLine(kmlHeader, inputPath, inputPath, homeLongitude, homeLatitude);
+                // Writes {0} and {1} as the XML-escaped input path and {2},{3} as the home point,
+                // longitude first as KML requires.
+                sw.WriteLine(string.Format(CultureInfo.InvariantCulture, kmlHeader, SecurityElement.Escape(inputPath), SecurityElement.Escape(inputPath), homeLongitude, homeLatitude));
                 
                 // Lines 6 and 7 are skipped; track records start at line 8.
                 sr.ReadLine();
@@ -94,7 +96,7 @@ namespace gtxt2kml
                     {
                         throw new FormatException("Invalid line " + lineNumber);
                     }
-                    sw.WriteLine("{0},{1},{2}", currentRecord.longitude, currentRecord.latitude, currentRecord.altitude);
+                    sw.WriteLine(string.Format(CultureInfo.InvariantCulture, "{0},{1},{2}", currentRecord.longitude, currentRecord.latitude, currentRecord.altitude));
                 }
 
                 // last line
@@ -115,15 +117,15 @@ namespace gtxt2kml
             {
                 return false;
             }
-            if (!double.TryParse(items[3], out r.longitude))
+            if (!double.TryParse(items[3], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out r.longitude))
             {
                 return false;
             }
-            if (!double.TryParse(items[4], out r.latitude))
+            if (!double.TryParse(items[4], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out r.latitude))
             {
                 return false;
             }
-            if (!double.TryParse(items[5], out r.altitude))
+            if (!double.TryParse(items[5], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out r.altitude))
             {
                 return false;
             }
@@ -150,7 +152,7 @@ namespace gtxt2kml
             {
                 return false;
             }
-            if (!double.TryParse(items[5], out r.altitude))
+            if (!double.TryParse(items[5], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out r.altitude))
             {
                 return false;
             }
@@ -167,11 +169,11 @@ namespace gtxt2kml
             char c = geoStr[geoStr.Length - 1];
             if (c != 'E' && c != 'N' && c != 'W' && c != 'S')
             {
-                return double.TryParse(geoStr, out geo);
+                return double.TryParse(geoStr, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out geo);
             }
          
             geoStr = geoStr.Substring(0, geoStr.Length - 1);
-            if (!double.TryParse(geoStr, out geo))
+            if (!double.TryParse(geoStr, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out geo))
             {
                 return false;
             }           

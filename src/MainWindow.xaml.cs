@@ -76,8 +76,7 @@ namespace gtxt2kml
         private string GenOutputFilePath(string inputFilePath)
         {
             var info = new FileInfo(inputFilePath);
-            var outputFilePath = info.DirectoryName + System.IO.Path.DirectorySeparatorChar + info.Name.Substring(0, info.Name.Length - info.Extension.Length) + ".kml";
-            return outputFilePath;
+            return info.DirectoryName + System.IO.Path.DirectorySeparatorChar + info.Name.Substring(0, info.Name.Length - info.Extension.Length) + ".kml";
         }
 
         private void inputFileTextBox_TextChanged(object sender, TextChangedEventArgs e)
